@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 
 namespace EvtBaseLibrary
@@ -369,6 +370,158 @@ namespace EvtBaseLibrary
         }
 
         #endregion
+    }
+
+
+    /// <summary>
+    /// The parameter names in insertion order, read live from the wrappers; it cannot be changed
+    /// through this list.
+    /// </summary>
+    public class ParamNameList : IList<string>
+    {
+        IList<ObjectWrapper> _Parameters;
+
+        public ParamNameList(IList<ObjectWrapper> parameters)
+        {
+            _Parameters = parameters;
+        }
+
+        public string this[int index]
+        {
+            get { return _Parameters[index].FieldName; }
+            set { throw new NotSupportedException(); }
+        }
+
+        public int Count
+        {
+            get { return _Parameters.Count; }
+        }
+
+        public bool IsReadOnly
+        {
+            get { return true; }
+        }
+
+        public int IndexOf(string item)
+        {
+            for (int i = 0; i < _Parameters.Count; i++)
+            {
+                if (_Parameters[i].FieldName == item)
+                    return i;
+            }
+            return -1;
+        }
+
+        public bool Contains(string item)
+        {
+            return IndexOf(item) >= 0;
+        }
+
+        public void CopyTo(string[] array, int arrayIndex)
+        {
+            for (int i = 0; i < _Parameters.Count; i++)
+            {
+                array[arrayIndex + i] = _Parameters[i].FieldName;
+            }
+        }
+
+        public IEnumerator<string> GetEnumerator()
+        {
+            return new ParamNameEnumerator(_Parameters);
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return new ParamNameEnumerator(_Parameters);
+        }
+
+        public void Add(string item) { throw new NotSupportedException(); }
+        public void Insert(int index, string item) { throw new NotSupportedException(); }
+        public bool Remove(string item) { throw new NotSupportedException(); }
+        public void RemoveAt(int index) { throw new NotSupportedException(); }
+        public void Clear() { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// The dynamic parameters by name, read live from the wrappers; reading a missing name throws
+    /// KeyNotFoundException, and values can be changed but not added or removed.
+    /// </summary>
+    public class NamedParamsDictionary : IDictionary<string, object>
+    {
+        IDictionary<string, ObjectWrapper> _NamedParams;
+
+        public NamedParamsDictionary(IDictionary<string, ObjectWrapper> namedParams)
+        {
+            _NamedParams = namedParams;
+        }
+
+        public object this[string key]
+        {
+            get { return _NamedParams[key].Value; }
+            set { _NamedParams[key].Value = value; }
+        }
+
+        public ICollection<string> Keys
+        {
+            get { return _NamedParams.Keys; }
+        }
+
+        public ICollection<object> Values
+        {
+            get { return _NamedParams.Values.Select(x => x.Value).ToList(); }
+        }
+
+        public int Count
+        {
+            get { return _NamedParams.Count; }
+        }
+
+        public bool IsReadOnly
+        {
+            get { return true; }
+        }
+
+        public bool ContainsKey(string key)
+        {
+            return _NamedParams.ContainsKey(key);
+        }
+
+        public bool TryGetValue(string key, out object value)
+        {
+            ObjectWrapper objectWrapper;
+            value = _NamedParams.TryGetValue(key, out objectWrapper) ? objectWrapper.Value : null;
+            return objectWrapper != null;
+        }
+
+        public bool Contains(KeyValuePair<string, object> item)
+        {
+            object value;
+            return TryGetValue(item.Key, out value) && Equals(value, item.Value);
+        }
+
+        public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex)
+        {
+            foreach (var item in this)
+            {
+                array[arrayIndex++] = item;
+            }
+        }
+
+        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
+        {
+            return _NamedParams.Select(x => new KeyValuePair<string, object>(x.Key, x.Value.Value)).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        public void Add(string key, object value) { throw new NotSupportedException(); }
+        public void Add(KeyValuePair<string, object> item) { throw new NotSupportedException(); }
+        public bool Remove(string key) { throw new NotSupportedException(); }
+        public bool Remove(KeyValuePair<string, object> item) { throw new NotSupportedException(); }
+        public void Clear() { throw new NotSupportedException(); }
     }
 
 

@@ -7,9 +7,9 @@ namespace EvtBaseLibrary
         #region Overrides
         public override string CombineQueries(string query1, string query2, BooleanOperator booleanOperator)
         {
-            // The output is meant for a DataTable filter expression. Nested queries get no
-            // parentheses, so when AND and OR are mixed the expression's own precedence applies.
-            return string.Format("{0} {2} {1}",
+            // The output is meant for a DataTable filter expression. Each part is put in
+            // parentheses, so a query narrowed after an added search keeps (A OR B) AND C.
+            return string.Format("({0}) {2} ({1})",
                 query1,
                 query2,
                 booleanOperator == BooleanOperator.And ? "AND" : "OR");

@@ -30,6 +30,14 @@ namespace EvtBaseLibrary
         }
 
 
+        /// <summary>
+        /// Cuts the text to at most maxLength characters.
+        /// </summary>
+        public static string Truncate(this string value, int maxLength)
+        {
+            return value.Length <= maxLength ? value : value.Substring(0, maxLength);
+        }
+
         public static string GetExactMatchQuery(string field, string value)
         {
             value = value ?? string.Empty;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Data;
 using MSUtil;
-using Lucene.Net.Support;
 using UAParser;
 using System.Web;
 using System.Collections.Generic;
@@ -561,8 +560,7 @@ namespace EventEngines
             var dateFieldIndex = -1;
             var timeFieldIndex = -1;
             var csUriStem = -1;
-            // Counts emitted rows in this file. It is incremented twice per row, once for
-            // RowNumber and once for StagePosition, so RowNumber runs 0, 2, 4.
+            // Counts emitted rows in this file: RowNumber runs 0, 1, 2 and StagePosition 1, 2, 3.
             var correlatedRows = 0;
 
             using (var fs = new FileStream(logFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
@@ -681,7 +679,7 @@ namespace EventEngines
 
                                     var evtParams = GetNewLogRow();
                                     _RecordNumber++;
-                                    evtParams["RowNumber"] = correlatedRows++;
+                                    evtParams["RowNumber"] = correlatedRows;
                                     // W3C times are UTC; the kind is Unspecified, so ToLocalTime
                                     // converts them as UTC.
                                     evtParams.EventTime = recordLogTime.ToLocalTime();
@@ -748,6 +746,8 @@ namespace EventEngines
         public void GetRecordsEx()
         {
             var iisLogs = Settings.WholeFolder ? Directory.EnumerateFiles(Settings.LogFolder, "*.log") : Settings.LogFiles;
+
+            _SetHostName = !string.IsNullOrWhiteSpace(Settings.HostName);
 
             _ExcludedUserAgents.Clear();
             if (Settings.IgnoreAlwaysOnRequest)
@@ -890,7 +890,7 @@ namespace EventEngines
             return typeof(object);
         }
 
-        protected static bool IsFieldInteger(string field)
+        protected internal static bool IsFieldInteger(string field)
         {
             return _IntegerFields.Contains(field);
         }

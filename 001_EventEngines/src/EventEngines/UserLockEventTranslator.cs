@@ -448,20 +448,6 @@ namespace EventEngines
                                 winEvent.AddParam("Session", match.Groups[1].Value);
                                 winEvent.AddParam("SID", match.Groups[2].Value);
                             }
-                            else if (IsMatch(out match, @"", message))
-                            {
-                                message = @"";
-                                winEvent.AddParam("Group", match.Groups[1].Value);
-                                winEvent.AddParam("Error", match.Groups[2].Value);
-                                winEvent.AddParam("ErrorMessage", match.Groups[3].Value);
-                            }
-                            else if (IsMatch(out match, @"", message))
-                            {
-                                message = @"";
-                                winEvent.AddParam("Group", match.Groups[1].Value);
-                                winEvent.AddParam("Error", match.Groups[2].Value);
-                                winEvent.AddParam("ErrorMessage", match.Groups[3].Value);
-                            }
                         }
                         else if (winEvent.EventId == 201)
                         {

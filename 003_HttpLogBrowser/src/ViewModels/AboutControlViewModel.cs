@@ -1,16 +1,11 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Mvvm.UI.Native.ViewGenerator;
-using DevExpress.Xpf.Charts;
-using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Grid;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using HttpLogBrowser.EventEngines;
 using LogUILibrary.ViewModels;
 using EvtBaseLibrary;
 

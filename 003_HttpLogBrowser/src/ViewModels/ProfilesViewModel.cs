@@ -1,19 +1,11 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Mvvm.UI.Native.ViewGenerator;
-using DevExpress.Xpf.Charts;
-using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.TreeList;
 using System.Collections.Generic;
 using System.IO;
-using HttpLogBrowser.EventEngines;
 using LogUILibrary.ViewModels;
-using HttpLogBrowser.Services;
 using HttpLogBrowser.Models;
 using LogUILibrary.Services;
-using EventEngines.EventEngines;
 using EvtBaseLibrary;
 
 namespace HttpLogBrowser.ViewModels

@@ -3,12 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Mvvm.UI;
 using System.Reflection;
-using DevExpress.Mvvm.UI.Native;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI.Interactivity;
 
 namespace LogUILibrary.Services {
-	public class ShowWindowService : ViewServiceBase, IShowWindowService {
+	public class ShowWindowService : ViewServiceBase, IShowWindowService, IDialogService {
 		private Window GetWindow(Assembly assembly, string windowType, object viewModel) {
 			// windowType is a full type name resolved in the calling assembly.
 			Window window = (Window)assembly.CreateInstance(windowType);
@@ -54,6 +53,12 @@ namespace LogUILibrary.Services {
 		public void ShowWindow(object viewModel) {
 			var win = GetWindow(WindowType, viewModel);
 			win.Show();
+		}
+		/// <summary>
+		/// Shows WindowType as a dialog: OK when it closes with DialogResult true, else Cancel.
+		/// </summary>
+		MessageResult IDialogService.ShowDialog(MessageButton dialogButtons, string title, object viewModel) {
+			return ShowDialog(viewModel, title) ? MessageResult.OK : MessageResult.Cancel;
 		}
 		public Type WindowType { get; set; }
 	}

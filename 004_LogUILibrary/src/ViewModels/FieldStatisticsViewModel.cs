@@ -333,7 +333,7 @@ namespace LogUILibrary.ViewModels
 				foreach (var valueStat in fieldStatistic.TotalValueStats)
 				{
 					var index = (int)((valueStat.NumericValue - fieldStatistic.MinValue) / histoResolution);
-					if (index > 0 && index < fieldStatistic.NumericValueStats.Length)
+					if (index >= 0 && index < fieldStatistic.NumericValueStats.Length)
 						fieldStatistic.NumericValueStats[index].Stat += valueStat.Stat;
 				}
 				fieldStatistic.IsHistogramVisible = true;

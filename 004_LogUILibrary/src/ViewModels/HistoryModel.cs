@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using DevExpress.Xpf.Editors.Filtering;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using System.Windows;

@@ -1,7 +1,7 @@
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 
-namespace HttpLogBrowser.ViewModels {
+namespace LogUILibrary.ViewModels {
     [POCOViewModel]
     public class EditValueViewModel {
         /// <summary>
