@@ -198,7 +198,7 @@ namespace LogUILibrary.ViewModels
 					_IsCurrent = compare;
 					RaisePropertyChanged(()=>IsCurrent);
 					// FontWeight is derived from IsCurrent, so it is raised with it.
-					RaisePropertyChanged(()=>FontWeight);
+					RaisePropertyChanged("FontWeight");
 				}
 			}
 		}

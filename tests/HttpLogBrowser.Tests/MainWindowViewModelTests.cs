@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DevExpress.Mvvm;
+using EvtBaseLibrary;
+using EvtBaseLibrary.ViewModels;
+using HttpLogBrowser.Models;
+using HttpLogBrowser.ViewModels;
+using LogUILibrary.Models;
+using Xunit;
+
+namespace HttpLogBrowser.Tests
+{
+    public class MainWindowViewModelTests
+    {
+        /// <summary>
+        /// 30 rows, one a minute: ann on even minutes, bob on odd ones; time-taken runs 0 to 29;
+        /// the first ten are /a with a gclid, the others /b.
+        /// </summary>
+        static string WriteLogs()
+        {
+            var folder = TestFiles.NewFolder();
+            TestFiles.WriteLog(folder, "u_ex1.log", Enumerable.Range(0, 30).Select(i =>
+                TestFiles.Row("2026-01-01 10:" + i.ToString("00") + ":00", i < 10 ? "/a" : "/b", i < 10 ? "gclid=g" : "-", i % 3 == 0 ? 404 : 200,
+                    cookie: "user=" + (i % 2 == 0 ? "ann" : "bob"), timeTaken: i)).ToArray());
+            return folder;
+        }
+
+        static async Task<MainWindowViewModel> Loaded(AppSettings settings = null)
+        {
+            settings = settings ?? new AppSettings();
+            settings.DefaultTimeSelection.TimeSelectionMode = TimeSelectionModes.NoFilter;
+            var viewModel = MainWindowViewModel.Create(settings);
+            var logSettings = new LoadIISLogsSettings { LogFolder = WriteLogs() };
+            logSettings.CookiesToExtract.Add("user");
+            var messages = new MessageBoxDouble();
+            ((ISupportServices)viewModel).ServiceContainer.RegisterService(null, messages);
+            await viewModel.LoadLogs(logSettings);
+            Assert.Empty(messages.Messages);
+            return viewModel;
+        }
+
+        static DataView View(MainWindowViewModel viewModel)
+        {
+            return (DataView)viewModel.LogDataSource;
+        }
+
+        static FieldCondition Condition(string field, object value, ComparisonOperator op = ComparisonOperator.Equal)
+        {
+            return new FieldCondition { FieldName = field, Value = value, Operator = op };
+        }
+
+        [Fact]
+        public async Task LoadLogsShowsEventsColumnsAndStatistics()
+        {
+            var viewModel = await Loaded();
+
+            var view = View(viewModel);
+            Assert.Equal(30, view.Count);
+            Assert.Equal(new DateTime(2026, 1, 1, 10, 29, 0).ToLocalTime(), ((LogDataRow)view[0].Row).EventTime);
+            Assert.Equal(view.Table.Columns.Count, viewModel.Columns.Count);
+            Assert.Equal("EventTime", viewModel.Columns[0].FieldName);
+            Assert.Equal(viewModel.Columns.Single(c => c.FieldName == "user").VisibleIndex, viewModel.FieldOrder["user"]);
+
+            var statistics = viewModel.FieldStatisticsViewModel;
+            var stem = statistics.FullFieldStatistics.Single(f => f.Field == "cs-uri-stem");
+            var get = stem.ValueStats.Single(v => (string)v.Value == "/a");
+            Assert.Equal(10, get.Stat);
+            Assert.Equal(100.0 / 3, get.Percent, 6);
+            Assert.Contains("cs-method", statistics.SingleValueFieldNames);
+            Assert.Equal(30, statistics.TimeStatistics.Take(statistics.TimeStatistics.Length - 1).Sum(t => t.Stat));
+
+            var timeTaken = statistics.FullFieldStatistics.Single(f => f.Field == "time-taken");
+            Assert.True(timeTaken.IsHistogramVisible);
+            Assert.Equal(0, timeTaken.NumericValueStats[0].NumericValue);
+            Assert.Equal(1, timeTaken.NumericValueStats[0].Stat);
+            Assert.Equal(30, timeTaken.NumericValueStats.Sum(v => v.Stat));
+
+            viewModel.Search(Condition("cs-uri-stem", "/b"));
+            Assert.Contains("gclid", viewModel.FieldStatisticsViewModel.NullValueFieldNames);
+        }
+
+        [Fact]
+        public async Task LoadFailureIsShown()
+        {
+            var viewModel = MainWindowViewModel.Create(new AppSettings());
+            var messages = new MessageBoxDouble();
+            ((ISupportServices)viewModel).ServiceContainer.RegisterService(null, messages);
+
+            await viewModel.LoadLogs(new LoadIISLogsSettings { LogFolder = Path.Combine(TestFiles.NewFolder(), "missing") });
+
+            Assert.Single(messages.Messages);
+            Assert.Null(viewModel.LogDataSource);
+        }
+    }
+}
