@@ -83,6 +83,65 @@ namespace HttpLogBrowser.Tests
             Assert.Contains("gclid", viewModel.FieldStatisticsViewModel.NullValueFieldNames);
         }
 
+        static DateTime Minute(int minute)
+        {
+            return new DateTime(2026, 1, 1, 10, minute, 0).ToLocalTime();
+        }
+
+        static IEnumerable<int> Minutes(MainWindowViewModel viewModel)
+        {
+            return View(viewModel).Cast<DataRowView>().Select(r => ((LogDataRow)r.Row).EventTime.ToUniversalTime().Minute).OrderBy(m => m);
+        }
+
+        [Fact]
+        public async Task SearchesNarrowAddRemoveMoveThroughHistoryAndZoom()
+        {
+            var viewModel = await Loaded();
+            var ann = new FieldValue { FieldName = "user", Value = "ann" };
+            var bob = new FieldValue { FieldName = "user", Value = "bob" };
+
+            viewModel.SearchCommand.Execute(ann.EqualCondition);
+            Assert.Equal(Enumerable.Range(0, 15).Select(i => i * 2), Minutes(viewModel));
+            viewModel.NarrowSearchCommand.Execute(Condition("sc-status", "404"));
+            Assert.Equal(new[] { 0, 6, 12, 18, 24 }, Minutes(viewModel));
+            viewModel.AddSearchCommand.Execute(Condition("cs-uri-stem", "/a"));
+            var added = new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 12, 18, 24 };
+            Assert.Equal(added, Minutes(viewModel));
+            viewModel.NarrowSearchCommand.Execute(bob.EqualCondition);
+            Assert.Equal(new[] { 1, 3, 5, 7, 9 }, Minutes(viewModel));
+            viewModel.NarrowSearchCommand.Execute(bob.RemoveEqualCondition);
+            Assert.Equal(added, Minutes(viewModel));
+            viewModel.NarrowSearchCommand.Execute(ann.RemoveEqualCondition);
+            var withoutAnn = new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 12, 15, 18, 21, 24, 27 };
+            Assert.Equal(withoutAnn, Minutes(viewModel));
+            viewModel.NarrowSearchCommand.Execute(Condition("cs-uri-stem", "/a", ComparisonOperator.Different));
+            Assert.Equal(new[] { 12, 15, 18, 21, 24, 27 }, Minutes(viewModel));
+
+            viewModel.PreviousSearch();
+            Assert.Equal(withoutAnn, Minutes(viewModel));
+            viewModel.PreviousSearch();
+            Assert.Equal(added, Minutes(viewModel));
+            viewModel.NextSearch();
+            Assert.Equal(withoutAnn, Minutes(viewModel));
+            Assert.True(viewModel.SearchHistoryItems[viewModel.iSearch].IsCurrent);
+            Assert.False(viewModel.SearchHistoryItems.Last().IsCurrent);
+
+            viewModel.GoToNextCommand.Execute(bob.EqualCondition);
+            Assert.Equal(Minute(27), viewModel.CurrentItemTime);
+            viewModel.GoToNextCommand.Execute(bob.EqualCondition);
+            Assert.Equal(Minute(21), viewModel.CurrentItemTime);
+            viewModel.GoToPreviousCommand.Execute(bob.EqualCondition);
+            Assert.Equal(Minute(27), viewModel.CurrentItemTime);
+            viewModel.CurrentTime = Minute(13);
+            Assert.Equal(Minute(12), viewModel.CurrentItemTime);
+
+            viewModel.ZoomIn(Minute(5), Minute(10));
+            Assert.Equal(new[] { 5, 6, 7, 8, 9 }, Minutes(viewModel));
+            viewModel.ZoomOut();
+            Assert.Equal(withoutAnn, Minutes(viewModel));
+            Assert.Equal(TimeSelectionModes.NoFilter, viewModel.TimeSelectionViewModel.TimeSelectionMode);
+        }
+
         [Fact]
         public async Task LoadFailureIsShown()
         {
