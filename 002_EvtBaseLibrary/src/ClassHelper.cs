@@ -14,7 +14,8 @@ namespace EvtBaseLibrary
         /// <summary>
         /// Applies DefaultValue attributes; a string default for a non-string property is converted
         /// by enum parsing or a static Parse(string), and a property with neither is left
-        /// unchanged.
+        /// unchanged. Child objects of a DataContract type get their defaults too; no other
+        /// property is read.
         /// </summary>
         public static void InitProperties(object component)
         {
@@ -49,7 +50,7 @@ namespace EvtBaseLibrary
                         }
                     }
                 }
-                else if (item.PropertyType.IsClass)
+                else if (item.PropertyType.IsClass && item.Attributes[typeof(DataContractAttribute)] is DataContractAttribute)
                 {
                     object childObject = item.GetValue(component);
                     if (childObject != null)

@@ -61,7 +61,7 @@ namespace DevExpress.Mvvm.POCO
                 var parameterTypes = constructor.GetParameters().Select(p => p.ParameterType).ToArray();
                 var il = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, parameterTypes).GetILGenerator();
                 for (int i = 0; i <= parameterTypes.Length; i++)
-                    il.Emit(OpCodes.Ldarg, i);
+                    il.Emit(OpCodes.Ldarg, (short)i);
                 il.Emit(OpCodes.Call, constructor);
                 il.Emit(OpCodes.Ret);
             }
@@ -142,7 +142,7 @@ namespace DevExpress.Mvvm.POCO
                 interfaceMethod.ReturnType, parameterTypes);
             var il = method.GetILGenerator();
             for (int i = 0; i <= parameterTypes.Length; i++)
-                il.Emit(OpCodes.Ldarg, i);
+                il.Emit(OpCodes.Ldarg, (short)i);
             il.Emit(OpCodes.Call, typeof(POCOHelper).GetMethod(helperName));
             il.Emit(OpCodes.Ret);
             type.DefineMethodOverride(method, interfaceMethod);

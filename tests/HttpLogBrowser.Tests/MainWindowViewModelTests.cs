@@ -143,6 +143,44 @@ namespace HttpLogBrowser.Tests
         }
 
         [Fact]
+        public async Task OpenLogsLoadsTheWizardsLogsAndSavesItsProfile()
+        {
+            var settings = new AppSettings { LogFolder = WriteLogs() };
+            settings.DefaultTimeSelection.TimeSelectionMode = TimeSelectionModes.NoFilter;
+            var viewModel = MainWindowViewModel.Create(settings);
+            var wizard = new DialogDouble();
+            ((ISupportServices)viewModel).ServiceContainer.RegisterService("HttpLogWizardView", wizard);
+            var stages = new List<string>();
+            viewModel.PropertyChanged += (s, e) => { if (e.PropertyName == "Stage") stages.Add(viewModel.Stage); };
+
+            wizard.Answer = vm => false;
+            await viewModel.OpenLogs();
+            Assert.Null(viewModel.LogDataSource);
+
+            wizard.Answer = vm =>
+            {
+                var wizardViewModel = (HttpLogWizardViewModel)vm;
+                Assert.Equal(settings.LogFolder, wizardViewModel.LogFolder);
+                wizardViewModel.SaveInProfile = true;
+                wizardViewModel.Name = "site";
+                return true;
+            };
+            await viewModel.OpenLogs();
+
+            Assert.Equal(30, View(viewModel).Count);
+            Assert.Equal("site", viewModel.Profiles.Single().Name);
+            Assert.Equal(30, viewModel.StagePosition);
+            Assert.Equal(100, viewModel.CurrentTotalPercent);
+            Assert.Equal(new[] { "u_ex1.log", "", "Displaying statistics", "" }, stages);
+
+            viewModel.Search(Condition("cs-uri-stem", "/a"));
+            Assert.Equal(10, View(viewModel).Count);
+            await viewModel.LoadProfile(viewModel.Profiles.Single());
+            Assert.Equal(30, View(viewModel).Count);
+            Assert.Equal(string.Empty, viewModel.Query);
+        }
+
+        [Fact]
         public async Task LoadFailureIsShown()
         {
             var viewModel = MainWindowViewModel.Create(new AppSettings());
