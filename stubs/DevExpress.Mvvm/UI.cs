@@ -15,10 +15,7 @@ namespace DevExpress.Mvvm.UI
     {
         public TargetTypeAttribute(Type targetType)
         {
-            TargetType = targetType;
         }
-
-        public Type TargetType { get; private set; }
     }
 
     /// <summary>

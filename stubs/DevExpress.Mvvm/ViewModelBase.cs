@@ -12,11 +12,6 @@ namespace DevExpress.Mvvm
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public static string GetPropertyName<T>(Expression<Func<T>> expression)
-        {
-            return ((MemberExpression)expression.Body).Member.Name;
-        }
-
         protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
@@ -24,7 +19,7 @@ namespace DevExpress.Mvvm
 
         protected void RaisePropertyChanged<T>(Expression<Func<T>> expression)
         {
-            RaisePropertyChanged(GetPropertyName(expression));
+            RaisePropertyChanged(((MemberExpression)expression.Body).Member.Name);
         }
 
         /// <summary>

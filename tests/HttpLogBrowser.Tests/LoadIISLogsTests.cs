@@ -110,6 +110,9 @@ namespace HttpLogBrowser.Tests
             var engine = Load(new LoadIISLogsSettings { LogFolder = folder, WholeFolder = false, LogFiles = new ObservableCollection<string> { chosen } });
 
             Assert.Equal(new[] { "/b" }, engine.Table.Rows.Cast<DataRow>().Select(r => r["cs-uri-stem"]));
+            var firstLast = engine.GetFirstLastEventsInfo(null, "IISLogs");
+            Assert.Equal(firstLast.FirstEventTime, firstLast.LastEventTime);
+            Assert.Equal(DateTime.Parse(Yesterday + " 11:00:00").ToLocalTime(), firstLast.LastEventTime);
         }
 
         [Fact]
