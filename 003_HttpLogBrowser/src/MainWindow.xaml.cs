@@ -24,6 +24,8 @@ namespace HttpLogBrowser
                 {
                     if (args.PropertyName == "Columns")
                         Dispatcher.Invoke(UpdateColumns);
+                    else if (args.PropertyName == "Profiles")
+                        Dispatcher.Invoke(ProfileList.Items.Refresh);
                 };
             };
         }
@@ -39,10 +41,15 @@ namespace HttpLogBrowser
             foreach (var column in ViewModel.Columns.OrderBy(c => c.VisibleIndex))
             {
                 var gridColumn = new DataGridTextColumn { Header = column.FieldName, Binding = new Binding("[" + column.FieldName + "]") };
-                BindingOperations.SetBinding(gridColumn, DataGridColumn.WidthProperty, new Binding("ColumnWidth") { Source = column, Mode = BindingMode.TwoWay });
                 BindingOperations.SetBinding(gridColumn, DataGridColumn.VisibilityProperty, new Binding("IsVisible") { Source = column, Converter = new BooleanToVisibilityConverter() });
                 EventGrid.Columns.Add(gridColumn);
             }
+        }
+
+        void OnEventGridSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (EventGrid.SelectedItem != null)
+                EventGrid.ScrollIntoView(EventGrid.SelectedItem);
         }
 
         void OnTimeChartSelectionChanged(object sender, SelectionChangedEventArgs e)

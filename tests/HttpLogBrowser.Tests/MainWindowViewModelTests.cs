@@ -17,14 +17,15 @@ namespace HttpLogBrowser.Tests
     public class MainWindowViewModelTests
     {
         /// <summary>
-        /// 30 rows, one a minute: ann on even minutes, bob on odd ones; time-taken runs 0 to 29;
-        /// the first ten are /a with a gclid, the others /b.
+        /// 30 rows, one a minute (the first 9 s past it, off the time chart's 10 s unit): ann on
+        /// even minutes, bob on odd ones; time-taken runs 0 to 29; the first ten are /a with a
+        /// gclid, the others /b.
         /// </summary>
         static string WriteLogs()
         {
             var folder = TestFiles.NewFolder();
             TestFiles.WriteLog(folder, "u_ex1.log", Enumerable.Range(0, 30).Select(i =>
-                TestFiles.Row("2026-01-01 10:" + i.ToString("00") + ":00", i < 10 ? "/a" : "/b", i < 10 ? "gclid=g" : "-", i % 3 == 0 ? 404 : 200,
+                TestFiles.Row("2026-01-01 10:" + i.ToString("00") + (i == 0 ? ":09" : ":00"), i < 10 ? "/a" : "/b", i < 10 ? "gclid=g" : "-", i % 3 == 0 ? 404 : 200,
                     cookie: "user=" + (i % 2 == 0 ? "ann" : "bob"), timeTaken: i)).ToArray());
             return folder;
         }
@@ -133,6 +134,14 @@ namespace HttpLogBrowser.Tests
             viewModel.GoToPreviousCommand.Execute(bob.EqualCondition);
             Assert.Equal(Minute(27), viewModel.CurrentItemTime);
             viewModel.CurrentTime = Minute(13);
+            Assert.Equal(Minute(12), viewModel.CurrentItemTime);
+
+            var query = viewModel.Query;
+            var remaining = new FieldValue { FieldName = "user", Value = "Remaining values", IsVirtual = true };
+            foreach (var command in new[] { viewModel.SearchCommand, viewModel.NarrowSearchCommand, viewModel.AddSearchCommand, viewModel.GoToNextCommand, viewModel.GoToPreviousCommand })
+                command.Execute(remaining.EqualCondition);
+            Assert.Equal(query, viewModel.Query);
+            Assert.Equal(withoutAnn, Minutes(viewModel));
             Assert.Equal(Minute(12), viewModel.CurrentItemTime);
 
             viewModel.ZoomIn(Minute(5), Minute(10));

@@ -194,6 +194,11 @@ namespace HttpLogBrowser.ViewModels
             return LoadLogs(profile);
         }
 
+        public bool CanLoadProfile(LoadIISLogsSettings profile)
+        {
+            return profile != null;
+        }
+
         /// <summary>
         /// Reads the logs off the UI thread, then shows their rows newest first with all rows
         /// selected, and builds the statistics. A failure is shown in a message box.
@@ -246,8 +251,14 @@ namespace HttpLogBrowser.ViewModels
 
         public RelayCommand<IRowFilter> GoToPreviousCommand { get; private set; }
 
+        /// <summary>
+        /// Search, NarrowSearch, AddSearch and the go-to commands do nothing for a null filter,
+        /// which a virtual value such as "Remaining values" sends.
+        /// </summary>
         public void Search(IRowFilter filter)
         {
+            if (filter == null)
+                return;
             Filter = filter;
             SetQuery(filter.GetQuery(QueryBuilder));
         }
@@ -257,6 +268,8 @@ namespace HttpLogBrowser.ViewModels
         /// </summary>
         public void NarrowSearch(IRowFilter filter)
         {
+            if (filter == null)
+                return;
             var condition = filter as FieldCondition;
             if (condition != null && condition.RemoveCondition)
                 SetQuery(RemoveEqualCondition(Query, condition));
@@ -266,6 +279,8 @@ namespace HttpLogBrowser.ViewModels
 
         public void AddSearch(IRowFilter filter)
         {
+            if (filter == null)
+                return;
             SetQuery(CombineQuery(filter, BooleanOperator.Or));
         }
 
@@ -392,7 +407,7 @@ namespace HttpLogBrowser.ViewModels
         void GoTo(IRowFilter filter, int step)
         {
             var view = LogDataSource as DataView;
-            if (view == null)
+            if (view == null || filter == null)
                 return;
             var index = CurrentItem == null ? (step > 0 ? -1 : view.Count) : ((IList)view).IndexOf(CurrentItem);
             for (index += step; index >= 0 && index < view.Count; index += step)

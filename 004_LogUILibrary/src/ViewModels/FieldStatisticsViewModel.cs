@@ -109,7 +109,7 @@ namespace LogUILibrary.ViewModels
 			DateTime maxDate = srcData.Count > 0 ? maxEvent.EventTime : DateTime.MinValue;
 			MinDate = RoundDateTime(maxDate, _TimeUnit);
 
-			int tickOffset = (int)(TimeLength.Ticks / _TimeUnit.Ticks) + 2;
+			int tickOffset = (int)((minEvent.EventTime - MinDate).Ticks / _TimeUnit.Ticks) + 2;
 			_TimeStatisticsTemp = new TimeStat[tickOffset];
 			for (int i = 0; i < _TimeStatisticsTemp.Length; i++)
 			{
