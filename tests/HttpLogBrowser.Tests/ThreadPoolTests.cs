@@ -53,8 +53,42 @@ namespace HttpLogBrowser.Tests
             Assert.True(pool.CheckJob(new CountJob(), "host", ref secondKey, second, out transferedThread));
             Assert.Equal(1, transferedThread);
             Assert.Single(first.LocalQueue);
+            Assert.True(pool.CheckJob(new CountJob(), "host", ref secondKey, second, out transferedThread));
+            Assert.Equal(2, first.LocalQueue.Count);
             Assert.False(pool.CheckJob(new CountJob(), "other", ref firstKey, first, out transferedThread));
             Assert.False(pool.CheckJob(new CountJob(), "host", ref secondKey, second, out transferedThread));
+        }
+
+        class SignalJob : Job
+        {
+            public ManualResetEvent Done = new ManualResetEvent(false);
+            public override void Execute() { Done.Set(); }
+        }
+
+        class OneThreadPool : Common.ThreadPool
+        {
+            public PooledThread Worker = new PooledThread();
+            protected override PooledThread CreatePooledThread() { return Worker; }
+        }
+
+        [Fact]
+        public void AHandedOverJobWakesTheWaitingOwner()
+        {
+            var pool = new OneThreadPool();
+            pool.Start(1);
+            var started = new SignalJob();
+            pool.Produce(started);
+            Assert.True(started.Done.WaitOne(5000));
+            Thread.Sleep(200);
+            string ownerKey = null, otherKey = null;
+            int transferedThread;
+            pool.CheckJob(new CountJob(), "host", ref ownerKey, pool.Worker, out transferedThread);
+            var handedOver = new SignalJob();
+
+            Assert.True(pool.CheckJob(handedOver, "host", ref otherKey, new PooledThread(), out transferedThread));
+            Assert.True(handedOver.Done.WaitOne(5000));
+            pool.Stop();
+            pool.Wait();
         }
 
         [Fact]

@@ -76,6 +76,8 @@ namespace Common
                 if (_LocalQueues.TryGetValue(key, out pooledThread) && (!object.ReferenceEquals(pooledThread, localQueue)) && (pooledThread != null))
                 {
                     pooledThread.LocalQueue.Enqueue(o);
+                    // Wakes the owner if it waits in Consume for shared jobs.
+                    Monitor.PulseAll(listLock);
                     tranfered = true;
                     transferedThread = pooledThread.Id;
                 }
@@ -84,11 +86,11 @@ namespace Common
                     _LocalQueues[key] = localQueue;
                 }
                 // The caller drops its previous key, so each thread owns at most one key at a
-                // time.
+                // time; a handed-over key stays with the thread that owns it.
                 if (oldKey != null)
                     _LocalQueues.Remove(oldKey);
 
-                oldKey = key;
+                oldKey = tranfered ? null : key;
                 return tranfered;
             }
         }
@@ -97,16 +99,15 @@ namespace Common
         {
             lock (listLock)
             {
+                while (_Queue.Count == 0 && localQueue.Count == 0)
+                {
+                    // Blocks until Produce or a hand-over pulses; the loop guards against waking
+                    // with both queues still empty.
+                    Monitor.Wait(listLock);
+                }
                 // Local work that other threads handed over comes before the shared queue.
                 if (localQueue.Count > 0)
                     return localQueue.Dequeue();
-
-                while (_Queue.Count == 0)
-                {
-                    // Blocks until Produce pulses; the loop guards against waking with the queue
-                    // still empty.
-                    Monitor.Wait(listLock);
-                }
                 // Counts only jobs taken from the shared queue, not handed-over ones.
                 _ProceedJobs++;
                 return _Queue.Dequeue();
@@ -189,7 +190,7 @@ namespace Common
         /// <param name="parameter"></param>
         private void ConsumerJob(object parameter)
         {
-            _RunningThreads++;
+            Interlocked.Increment(ref _RunningThreads);
             try
             {
                 Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
@@ -211,7 +212,7 @@ namespace Common
             {
                 ConsoleEx.WriteLine(ConsoleColor.Red, "Thread {0} aborted! {1}", Thread.CurrentThread.ManagedThreadId.ToString(), ex);
             }
-            _RunningThreads--;
+            Interlocked.Decrement(ref _RunningThreads);
         }
 
         private volatile int _RunningThreads = 0;

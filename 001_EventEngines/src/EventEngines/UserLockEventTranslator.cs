@@ -457,7 +457,7 @@ namespace EventEngines
                             // final "\n". Their order decides which group numbers apply.
                             if (IsMatch(out match, @"An event hasn't been inserted in the database\. It will be tried again later\.\nDatabase connection string: ([\w\W]+)\nError code: ([\w\W]*)\nError message: ([\w\W]+)\nUser: ([\w\W]+)\nWorkstation: ([\w\W]+)\r\n\r\nSession Id: ([\w\W]+)\r\nSub session Id: ([\w\W]+)\r\nEvent: ([\w\W]+)\r\nTime: ([\w\W]+)\r\nStatus: ([\w\W]+)\r\nSource server: \r\nError Id: \r\nLast error: ([\w\W]+)\r\nRetry value: ([\w\W]+)", message))
                             {
-                                message = @"An event hasn't been inserted in the database\. It will be tried again later\.\nDatabase connection string: <Param>\nError code: ([\w\W]*)\nError message: <Param>\nUser: <Param>\nWorkstation: <Param>\r\n\r\nSession Id: <Param>\r\nSub session Id: <Param>\r\nEvent: <Param>\r\nTime: <Param>\r\nStatus: <Param>\r\nSource server: \r\nError Id: \r\nLast error: <Param>\r\nRetry value: <Param>";
+                                message = @"An event hasn't been inserted in the database. It will be tried again later.\nDatabase connection string: <Param>\nError code: <Param>\nError message: <Param>\nUser: <Param>\nWorkstation: <Param>\r\n\r\nSession Id: <Param>\r\nSub session Id: <Param>\r\nEvent: <Param>\r\nTime: <Param>\r\nStatus: <Param>\r\nSource server: \r\nError Id: \r\nLast error: <Param>\r\nRetry value: <Param>";
                                 winEvent.AddParam("ConnectionString", match.Groups[1].Value);
                                 winEvent.AddParam("DbError", match.Groups[2].Value);
                                 winEvent.AddParam("DbErrorMessage", match.Groups[3].Value);
