@@ -164,7 +164,7 @@ namespace EvtBaseLibrary
             {
                 for (int i = 0; i < _Params.Count; i++)
                 {
-                    _Params[i].FieldName = paramNames[i];
+                    RenameParam(i, paramNames[i]);
                 }
 
             }
@@ -208,15 +208,16 @@ namespace EvtBaseLibrary
         }
 
         /// <summary>
-        /// The dictionary is keyed by name, so the old key is removed before renaming; _AllParams
-        /// keeps the old key.
+        /// Both maps are keyed by name, so the old key is removed before renaming.
         /// </summary>
         public void RenameParam(int paramOrder, string newParamName)
         {
             var objectWrapper = _Params[paramOrder];
             _NamedParams.Remove(objectWrapper.FieldName);
+            _AllParams.Remove(objectWrapper.FieldName);
             objectWrapper.FieldName = newParamName;
             _NamedParams[objectWrapper.FieldName] = objectWrapper;
+            _AllParams[objectWrapper.FieldName] = objectWrapper;
         }
 
         public void ChangeParam(int paramOrder, string newParamName, string newParamValue)
@@ -249,8 +250,8 @@ namespace EvtBaseLibrary
 
         public override object this[int columnIndex]
         {
-            get { return _Params[columnIndex].Value; }
-            set { _Params[columnIndex].Value = value; }
+            get { return _AllParams.Values[columnIndex].Value; }
+            set { _AllParams.Values[columnIndex].Value = value; }
         }
 
         public override object this[string columnName]

@@ -25,7 +25,7 @@ namespace EvtBaseLibrary
 
                 if (attrib != null)
                 {
-                    if (item.PropertyType == attrib.Value.GetType())
+                    if (attrib.Value == null || item.PropertyType == attrib.Value.GetType())
                     {
                         item.SetValue(component, attrib.Value);
                     }
@@ -173,6 +173,10 @@ namespace EvtBaseLibrary
             {
                 return null;
             }
+            if (sourceObservableCollection is Array)
+            {
+                return (IList)((Array)sourceObservableCollection).Clone();
+            }
             
             IList copyCollection = (IList)Activator.CreateInstance(sourceObservableCollection.GetType());
             foreach (var item in sourceObservableCollection)
@@ -207,7 +211,7 @@ namespace EvtBaseLibrary
 
             foreach (PropertyInfo srcInfo in model.GetType().GetProperties())
             {
-                if (srcInfo.CanRead && srcInfo.CanWrite && srcInfo.GetGetMethod().IsPublic && srcInfo.GetSetMethod().IsPublic)
+                if (srcInfo.CanRead && srcInfo.CanWrite && srcInfo.GetGetMethod(true).IsPublic && srcInfo.GetSetMethod(true).IsPublic)
                 {
                     PropertyInfo destInfo = viewModelType.GetProperty(srcInfo.Name);
                     if (destInfo != null)

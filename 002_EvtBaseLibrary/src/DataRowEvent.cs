@@ -10,9 +10,9 @@ namespace EvtBaseLibrary
         readonly DataRow _Row;
 
         /// <summary>
-        /// Static, so every DataRowEvent reports the parameter names from the latest construction.
+        /// The parameter names of this event's table, in its column order.
         /// </summary>
-        static List<string> _ParamNames;
+        List<string> _ParamNames;
         List<object> _Params;
         DataRowItemList _ItemList;
 
@@ -59,7 +59,7 @@ namespace EvtBaseLibrary
         }
 
         public override IList<string> ParamNames {
-            get { return DataRowEvent._ParamNames; }
+            get { return _ParamNames; }
         }
 
         public override IParamList Params

@@ -40,15 +40,15 @@ namespace EvtBaseLibrary
 
         public static string GetExactMatchQuery(string field, string value)
         {
-            value = value ?? string.Empty;
-            // An empty value, or one with a space or '=', is quoted, and backslashes are doubled,
-            // so level with a\b gives level=a\\b.
+            // Backslashes are doubled and quotes escaped, so level with a\b gives level=a\\b.
+            value = (value ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
+            // An empty value, or one with a space or '=', is quoted.
             if (value == string.Empty || value.Contains(' ') || value.Contains("="))
             {
                 value = string.Format("\"{0}\"", value);
             }
 
-            return string.Format("{0}={1}", field, value.Replace("\\", "\\\\"));
+            return string.Format("{0}={1}", field, value);
         }
 
         public static string GetDisplayValue(string paramValue)

@@ -110,8 +110,8 @@ namespace EvtBaseLibrary
 
 
         /// <summary>
-        /// Only values wrapped in parentheses are parsed; a list of two or more becomes Values, a
-        /// single item becomes Value.
+        /// A value wrapped in parentheses is split on commas; a list of two or more becomes Values,
+        /// a single item, or a value without parentheses, becomes Value.
         /// </summary>
         private void ParseValueExpression(string valueExpression)
         {
@@ -133,6 +133,10 @@ namespace EvtBaseLibrary
                     Value = ParseValue(valueExpression);
                     Values = null;
                 }
+            }
+            else
+            {
+                Value = ParseValue(valueExpression);
             }
         }
 

@@ -18,14 +18,14 @@ namespace EvtBaseLibrary
 
         public override string GetExactMatchQuery(string field, string value)
         {
-            value = value ?? string.Empty;
+            // Backslashes are doubled and quotes escaped before the quoting step, so the quotes
+            // that are added are never escaped.
+            value = (value ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
             // Empty values and values containing a space or "=" are put in quotes so they stay a
             // single term.
             if (value == string.Empty || value.Contains(" ") || value.Contains("="))
                 value = string.Format("\"{0}\"", value);
-            // Backslashes are doubled after the quoting step, so the quotes that were added are
-            // never escaped.
-            return string.Format("{0}={1}", field, value.Replace("\\", "\\\\"));
+            return string.Format("{0}={1}", field, value);
         }
 
         public override string NegateQuery(string query)

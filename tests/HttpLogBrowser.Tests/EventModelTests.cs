@@ -16,6 +16,8 @@ namespace HttpLogBrowser.Tests
             winEvent.SetParams(new List<object> { "a", "b" });
             Assert.Equal(new[] { "Param1", "Param2" }, winEvent.ParamNames);
             winEvent.SetParamNames(new List<string> { "First", "Second" });
+            Assert.Equal("b", winEvent["Second"]);
+            Assert.Equal(Enumerable.Range(0, winEvent.FieldCount).Select(winEvent.GetValue), Enumerable.Range(0, winEvent.FieldCount).Select(i => winEvent[i]));
             winEvent.RenameParam(0, "Level");
             winEvent.ChangeParam(1, "Message", "changed");
             winEvent.AddParam("Extra", "one");
@@ -58,6 +60,9 @@ namespace HttpLogBrowser.Tests
             Assert.True(table.Columns.Contains("Account"));
 
             var dataRowEvent = new DataRowEvent(row, DataRowEvent.GetParamNames(table));
+            var otherTable = new LogDataTable();
+            otherTable.Columns.Add("Host", typeof(string));
+            new DataRowEvent(otherTable.Rows.Add("h"), DataRowEvent.GetParamNames(otherTable));
             Assert.Equal(time, dataRowEvent.EventTime);
             Assert.Equal(new[] { "EventTime", "Account" }, dataRowEvent.ParamNames);
             Assert.Equal("bob", dataRowEvent.GetFields().Last().Value);

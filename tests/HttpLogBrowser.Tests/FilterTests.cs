@@ -34,6 +34,7 @@ namespace HttpLogBrowser.Tests
             Assert.True(Condition("User", "ANN").FilterRow(rows[0]));
             Assert.False(Condition("User", "ann").FilterRow(rows[1]));
             Assert.True(Condition("User", "Null").FilterRow(rows[3]));
+            Assert.True(Condition("User", null).FilterRow(rows[3]));
             Assert.False(Condition("Missing", "ann").FilterRow(rows[0]));
 
             var and = new BooleanRowFilter(Condition("User", "bob"), Condition("Status", "404"), BooleanOperator.And);
@@ -49,6 +50,7 @@ namespace HttpLogBrowser.Tests
             Assert.Equal("([User]='O''Brien') OR (NOT [Path]='a b\\c')", filter.GetQuery(new DataTableQueryBuilder()));
             Assert.Equal("User=O'Brien OR -Path=\"a b\\\\c\"", filter.GetQuery(new LuceneQueryBuilder()));
             Assert.Equal("[User] IS NULL", Condition("User", "Null").GetQuery(new DataTableQueryBuilder()));
+            Assert.Equal("Agent=\"say \\\"hi\\\"\"", new LuceneQueryBuilder().GetExactMatchQuery("Agent", "say \"hi\""));
         }
 
         [Fact]
@@ -77,6 +79,7 @@ namespace HttpLogBrowser.Tests
             var partial = new FilterElement("user:(ann)");
             Assert.False(partial.Exact);
             Assert.True(partial.Test("user", "Ann"));
+            Assert.True(new FilterElement("user=ann").Test("User", "ANN"));
 
             var anyField = new FilterElement("(ann)");
             Assert.Equal("*", anyField.Field);

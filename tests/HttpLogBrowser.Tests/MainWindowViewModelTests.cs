@@ -79,6 +79,7 @@ namespace HttpLogBrowser.Tests
             Assert.Equal(0, timeTaken.NumericValueStats[0].NumericValue);
             Assert.Equal(1, timeTaken.NumericValueStats[0].Stat);
             Assert.Equal(30, timeTaken.NumericValueStats.Sum(v => v.Stat));
+            Assert.Equal(5, new EvtBaseLibrary.ViewModels.Statistics.ValueStat { Value = 5 }.NumericValue);
 
             viewModel.Search(Condition("cs-uri-stem", "/b"));
             Assert.Contains("gclid", viewModel.FieldStatisticsViewModel.NullValueFieldNames);

@@ -35,9 +35,22 @@ namespace HttpLogBrowser.Tests
             Assert.Equal("first", ((LoadIISLogsSettings)ClassHelper.DeSerialize(file, typeof(LoadIISLogsSettings))).Name);
         }
 
+        class Counter
+        {
+            [System.ComponentModel.DefaultValue(null)]
+            public string Note { get; set; }
+            public int Count { get; private set; }
+        }
+
         [Fact]
         public void ViewModelToModelCopiesListsBothWays()
         {
+            var counter = new Counter { Note = "x" };
+            ClassHelper.InitProperties(counter);
+            Assert.Null(counter.Note);
+            ClassHelper.ViewModelToModel(true, new Counter { Note = "y" }, counter);
+            Assert.Equal("y", counter.Note);
+
             var model = new LoadIISLogsSettings { Name = "model", CookiesToExtract = new ObservableCollection<string> { "c" } };
             var copy = new LoadIISLogsSettings();
             ClassHelper.ViewModelToModel(true, model, copy);

@@ -34,7 +34,7 @@ namespace EvtBaseLibrary.ViewModels
             object paramValue;
             if (!row.TryGetParamValue(FieldName, out paramValue))
                 return false;
-            if (Value.ToString() == "Null")
+            if (Value == null || Value.ToString() == "Null")
                 return paramValue == null || paramValue is DBNull;
             // The comparison ignores case and uses the string form of the value, so 5 and "5" are
             // equal.

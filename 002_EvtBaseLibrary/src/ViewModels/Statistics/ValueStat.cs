@@ -24,8 +24,7 @@ namespace EvtBaseLibrary.ViewModels.Statistics
             set
             {
                 _Value = value;
-                // int values are kept as int even though IsNumeric becomes true, so NumericValue
-                // would fail its double cast for them.
+                // int values are kept as int; NumericValue converts them to double.
                 if (_Value is double || _Value is int)      //Int cannot be used as double in Visual Studio designers ?
                     IsNumeric = true;
                 else
@@ -49,7 +48,7 @@ namespace EvtBaseLibrary.ViewModels.Statistics
         {
             get
             {
-                return (double)_Value;
+                return Convert.ToDouble(_Value);
             }
         }
 
