@@ -150,6 +150,10 @@ namespace HttpLogBrowser.Tests
             viewModel.ZoomOut();
             Assert.Equal(withoutAnn, Minutes(viewModel));
             Assert.Equal(TimeSelectionModes.NoFilter, viewModel.TimeSelectionViewModel.TimeSelectionMode);
+
+            viewModel.SearchCommand.Execute(ann.EqualCondition);
+            viewModel.SearchCommand.Execute(ann.EqualCondition);
+            Assert.Equal(viewModel.SearchHistoryItems.Count - 1, viewModel.iSearch);
         }
 
         [Fact]

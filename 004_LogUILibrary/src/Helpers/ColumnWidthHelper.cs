@@ -30,8 +30,10 @@ namespace LogUILibrary.Helpers
             DependencyPropertyDescriptor widthPropDes =
                 DependencyPropertyDescriptor.
                     FromProperty(BaseColumn.ActualWidthProperty, typeof(GridColumn));
-            // The handler is added on every IsEnabled change, including a change to false.
-            widthPropDes.AddValueChanged(gc, new System.EventHandler(ActualWidthChanged));
+            // The handler is removed first, so it is added once, and only while IsEnabled is true.
+            widthPropDes.RemoveValueChanged(gc, new System.EventHandler(ActualWidthChanged));
+            if ((bool)e.NewValue)
+                widthPropDes.AddValueChanged(gc, new System.EventHandler(ActualWidthChanged));
         }
 
         static void ActualWidthChanged(object sender, System.EventArgs args)

@@ -119,6 +119,7 @@ namespace LogUILibrary.ViewModels
 			// fix search history controller to remove searches after current search because they will now be invalid
 			foreach( var si in SearchHistoryItems.Where(x=>x.ISearch>iExistingSearch).ToArray() ) {
 				SearchHistoryItems.Remove(si);
+				PropertyChanged -= si.SearchPropertyChanged;
 			}
 		}
 
@@ -136,7 +137,7 @@ namespace LogUILibrary.ViewModels
 				SearchHistoryItems.Add(new SearchHistoryItem(this,query,iSearch));
 			} else {
 				// requested re-search current query - ignore
-				iSearch = SearchHistory.IndexOf(query);
+				iSearch = SearchHistory.LastIndexOf(query, iSearch);
 			}
 
 			// Raised in both branches so display items recheck IsCurrent.
@@ -189,7 +190,7 @@ namespace LogUILibrary.ViewModels
 			get { return _IsCurrent; }
 		}
 
-		void SearchPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
+		internal void SearchPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
 			// This is a string compare with the property name, so renaming iSearch silently stops
 			// the highlighting.
 			if( e.PropertyName=="iSearch" ) {
