@@ -190,6 +190,7 @@ namespace HttpLogBrowser.ViewModels
                 // await.
                 LogFiles = new ObservableCollection<string>();
             }
+            string logFolder = LogFolder;
             IEnumerable<string> enumeratedFiles = null;
             try
             {
@@ -205,6 +206,10 @@ namespace HttpLogBrowser.ViewModels
                             enumeratedFiles = Directory.EnumerateFiles(LogFolder, "*.log");
                         }
                     });
+                    // A scan of an older folder, or one ended by picking files by hand, is
+                    // dropped.
+                    if (logFolder != LogFolder || !WholeFolder)
+                        return;
                 }
                 // Always replaced, even when the folder is empty, missing or blank, which leaves
                 // an empty list rather than stale entries.
