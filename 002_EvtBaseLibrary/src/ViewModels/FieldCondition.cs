@@ -27,7 +27,7 @@ namespace EvtBaseLibrary.ViewModels
 
         /// <summary>
         /// Only the value is compared here; Operator is not applied in this method. A missing
-        /// column rejects the row, and "Null" matches only null or DBNull values.
+        /// column rejects the row, and "Null" or a null value matches only null or DBNull values.
         /// </summary>
         public bool FilterRow(ILogRow row)
         {
