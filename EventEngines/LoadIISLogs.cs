@@ -117,7 +117,7 @@ namespace EventEngines
 
             evt.Description = GetHttpEventDescription(row);
             // without this xml error will be raised!!!! 
-            evt.Description = evt.Description.Replace("&", "&amp;").Replace(">", "&gt;").Replace("<", "&lt;").Replace("’", "&apos;").Replace("'", "&apos;").Replace("\"", "&quot;").Replace("=", "=");
+            evt.Description = evt.Description.Replace("&", "&amp;").Replace(">", "&gt;").Replace("<", "&lt;").Replace("’", "&apos;").Replace("'", "&apos;").Replace("\"", "&quot;");
 
             if (Settings.ClientIpReverseDns)
             {

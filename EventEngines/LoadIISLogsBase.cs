@@ -553,7 +553,7 @@ namespace EventEngines
         void GetRecordsFromFile(string logFileName, bool onlyGetFirstDate, out DateTime firstRecordDateTime, DateTime limitDate)
         {
             long fileLength = 0;
-            var genLogFilename = Path.GetFileName(logFileName);
+            var logName = Path.GetFileName(logFileName);
             firstRecordDateTime = DateTime.MinValue;
 
             List<string> fields = null;
@@ -561,7 +561,7 @@ namespace EventEngines
             var timeFieldIndex = -1;
             var csUriStem = -1;
             // Counts emitted rows in this file: RowNumber runs 0, 1, 2 and StagePosition 1, 2, 3.
-            var correlatedRows = 0;
+            var rowsInFile = 0;
 
             using (var fs = new FileStream(logFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
@@ -679,7 +679,7 @@ namespace EventEngines
 
                                     var evtParams = GetNewLogRow();
                                     _RecordNumber++;
-                                    evtParams["RowNumber"] = correlatedRows;
+                                    evtParams["RowNumber"] = rowsInFile;
                                     // W3C times are UTC; the kind is Unspecified, so ToLocalTime
                                     // converts them as UTC.
                                     evtParams.EventTime = recordLogTime.ToLocalTime();
@@ -709,12 +709,12 @@ namespace EventEngines
                                     }
                                     Proceed(evtParams, fields);
 
-                                    _ProgressNotification.StagePosition = ++correlatedRows;
+                                    _ProgressNotification.StagePosition = ++rowsInFile;
                                     if (LoadProgress != null)
                                     {
                                         LoadProgress.OnProgress(new ScanComputerLogsState()
                                         {
-                                            LogName = genLogFilename,
+                                            LogName = logName,
                                             CurrentEvent = (int)fs.Position,
                                             EventsInLog = (int)fileLength,
                                             TotalScanned = _TotalPosition + fs.Position,
@@ -848,7 +848,7 @@ namespace EventEngines
             _LastId = 0;
             long initLogId = 0;
             string currentLogFile = string.Empty;
-            int correlatedRows = 0;
+            int rowsInFile = 0;
 
             while (!recordSet.atEnd())
             {
@@ -861,11 +861,11 @@ namespace EventEngines
                     initLogId = _LastId;
                     currentLogFile = (string)row["LogFilename"];
                     _ProgressNotification.WriteStage(currentLogFile);
-                    correlatedRows = 0;
+                    rowsInFile = 0;
                 }
 
                 Proceed(row, columnNames);
-                _ProgressNotification.StagePosition = ++correlatedRows;
+                _ProgressNotification.StagePosition = ++rowsInFile;
                 recordSet.moveNext();
             }
             // This always waits on reverse DNS, even when ClientIpReverseDns is off, unlike

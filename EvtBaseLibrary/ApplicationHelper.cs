@@ -51,10 +51,10 @@ namespace EvtBaseLibrary
 
         private static void InitLogFile()
         {
-            string LogFile = Path.Combine(ApplicationUserFolder, "Log.txt");
+            string logFile = Path.Combine(ApplicationUserFolder, "Log.txt");
             // AutoFlush makes every trace line reach the file at once, so the log is complete even
             // if the process stops abruptly.
-            Trace.Listeners.Add(new TextWriterTraceListener(LogFile, "TextListener"));
+            Trace.Listeners.Add(new TextWriterTraceListener(logFile, "TextListener"));
             Trace.AutoFlush = true;
         }
 

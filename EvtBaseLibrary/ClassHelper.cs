@@ -55,10 +55,7 @@ namespace EvtBaseLibrary
                     object childObject = item.GetValue(component);
                     if (childObject != null)
                     {
-                        if (item.Attributes[typeof(DataContractAttribute)] is DataContractAttribute)
-                        {
-                            InitProperties(childObject);
-                        }
+                        InitProperties(childObject);
                     }
                 }
 
@@ -167,23 +164,23 @@ namespace EvtBaseLibrary
         /// Makes a new list of the same type holding the same items, a shallow copy, so editing one
         /// list does not change the other.
         /// </summary>
-        public static IList GetCopyOfList(IList sourceObservableCollection)
+        public static IList GetCopyOfList(IList sourceList)
         {
-            if (sourceObservableCollection == null)
+            if (sourceList == null)
             {
                 return null;
             }
-            if (sourceObservableCollection is Array)
+            if (sourceList is Array)
             {
-                return (IList)((Array)sourceObservableCollection).Clone();
+                return (IList)((Array)sourceList).Clone();
             }
             
-            IList copyCollection = (IList)Activator.CreateInstance(sourceObservableCollection.GetType());
-            foreach (var item in sourceObservableCollection)
+            IList copyList = (IList)Activator.CreateInstance(sourceList.GetType());
+            foreach (var item in sourceList)
             {
-                copyCollection.Add(item);
+                copyList.Add(item);
             }
-            return copyCollection;
+            return copyList;
         }
 
         public static object GetCopyOfPropertyValue(PropertyInfo propertyInfo, object sourceComponent)

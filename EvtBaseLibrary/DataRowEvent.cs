@@ -13,7 +13,6 @@ namespace EvtBaseLibrary
         /// The parameter names of this event's table, in its column order.
         /// </summary>
         List<string> _ParamNames;
-        List<object> _Params;
         DataRowItemList _ItemList;
 
         public DataRowEvent(DataRow row, List<string> paramNames)

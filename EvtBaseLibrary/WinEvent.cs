@@ -85,13 +85,12 @@ namespace EvtBaseLibrary
             //This to preserve all remainings ObjectWrappers in Params list
             //used in calling base method ToCsvLine
             var newDescObjectWrapper = new ObjectWrapperImpl("Description", newDescription);
-            var newDescBaseObjectWrapper = (ObjectWrapper)newDescObjectWrapper;
 
             //Set to this
             _Description = newDescObjectWrapper;
 
             //Refresh Params
-            AddField(newDescBaseObjectWrapper);
+            AddField(newDescObjectWrapper);
         }
         #endregion
 

@@ -39,7 +39,7 @@ namespace HttpLogBrowser.ViewModels
             // _SelectedLogFiles is initialised before this body runs, so it is never null here.
             // The handler checks LogFiles, which only matters while LogFiles refers to
             // _SelectedLogFiles, that is, when WholeFolder is false.
-            _SelectedLogFiles.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(NotifyCollectionChangedEventHandler);
+            _SelectedLogFiles.CollectionChanged += OnSelectedLogFilesChanged;
         }
 
         public static HttpLogWizardViewModel Create()
@@ -236,7 +236,7 @@ namespace HttpLogBrowser.ViewModels
             this.GetService<IMessageBoxService>().ShowMessage(message, "Error", MessageButton.OK, MessageIcon.Error);
         }
 
-        public void NotifyCollectionChangedEventHandler(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        public void OnSelectedLogFilesChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             AreLogFilesSelected = LogFiles.Count > 0;
         }
@@ -271,15 +271,15 @@ namespace HttpLogBrowser.ViewModels
         /// Creates the list view model on first access and stores it through the ref field, so
         /// later calls return the same instance.
         /// </summary>
-        private LogUILibrary.ViewModels.ListBoxViewModel GetListViewModel(ref LogUILibrary.ViewModels.ListBoxViewModel _ListViewModel,
+        private LogUILibrary.ViewModels.ListBoxViewModel GetListViewModel(ref LogUILibrary.ViewModels.ListBoxViewModel listViewModel,
             ObservableCollection<String> itemList, string[] defaultItemList, String itemDescription, String itemName)
         {
 
-            if (_ListViewModel == null)
+            if (listViewModel == null)
             {
-                _ListViewModel = LogUILibrary.ViewModels.ListBoxViewModel.Create(this, itemList, defaultItemList, itemDescription, itemName);
+                listViewModel = LogUILibrary.ViewModels.ListBoxViewModel.Create(this, itemList, defaultItemList, itemDescription, itemName);
             }
-            return _ListViewModel;
+            return listViewModel;
         }
 
         #endregion  // ListBoxViewModel methods

@@ -15,10 +15,10 @@ namespace LogUILibrary.Helpers
 
         public ListBoxEx()
         {
-            SelectionChanged += ListBoxCustom_SelectionChanged;
+            SelectionChanged += ListBoxEx_SelectionChanged;
         }
 
-        void ListBoxCustom_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        void ListBoxEx_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The same SelectedItems instance is assigned every time, so only the first assignment
             // raises a change. After that, readers see the live list. Setting the property from

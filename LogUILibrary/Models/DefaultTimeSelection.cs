@@ -26,7 +26,7 @@ namespace LogUILibrary.Models
         {
             get
             {
-                var time = _From != null ? (DateTime)_From : (DateTime.Today.AddDays(-7));
+                var time = _From;
                 // Example: a From set on Monday to Saturday 09:30 stores -2; read on Tuesday, it
                 // returns Sunday 09:30.
                 return DateTime.Today.Date.AddDays(FromDays) + time.TimeOfDay;
@@ -52,7 +52,7 @@ namespace LogUILibrary.Models
         {
             get
             {
-                var time = _To != null ? (DateTime)_To : ((DateTime)DateTime.Today);
+                var time = _To;
                 // ToDays 0 means today, so To always lands on the current day at its saved time of
                 // day.
                 return DateTime.Today.Date.AddDays(ToDays) + time.TimeOfDay;

@@ -15,7 +15,7 @@ namespace LogUILibrary.ViewModels
 
 	public  class FieldStatisticsViewModel :  ViewModelBase
 	{
-		Dictionary<string, _FieldStat> _FieldValuesStatsEx = new Dictionary<string, _FieldStat>();
+		Dictionary<string, RawFieldStat> _RawFieldStats = new Dictionary<string, RawFieldStat>();
 		
 		public List<FieldStat> _FieldStatistics = new List<FieldStat>();
 		private string _CurrentCursorTimeText;
@@ -94,7 +94,7 @@ namespace LogUILibrary.ViewModels
 				return;
 			_EventCount = srcData.Count;
 
-			_FieldValuesStatsEx.Clear();
+			_RawFieldStats.Clear();
 
 			if (_EventCount == 0)
 				return;
@@ -120,20 +120,20 @@ namespace LogUILibrary.ViewModels
 			LogViewerViewModel.CurrentTotalPercent = 0;
 			for (int i = 0; i < srcData.Count; i++)
 			{
-				var axRow = GetWinEvent(srcData[i]);
+				var row = GetWinEvent(srcData[i]);
 
-				if (axRow != null)
+				if (row != null)
 				{
-					for (int j = 0; j < axRow.FieldCount; j++)
+					for (int j = 0; j < row.FieldCount; j++)
 					{
-						string fieldName = axRow.GetFieldName(j);
-						object fieldValue = axRow.GetValue(j);
+						string fieldName = row.GetFieldName(j);
+						object fieldValue = row.GetValue(j);
 
 						if (!ExcludedFields.Contains(fieldName))
 							AddStats(fieldName, fieldValue is System.DBNull || fieldValue == null ? null : fieldValue.ToString());
 					}
 
-					AddTimeStatistic(axRow.EventTime);
+					AddTimeStatistic(row.EventTime);
 
 					// pas sur que ce soit la bonne methode...
 					LogViewerViewModel.CurrentTotalPercent = i * 100 / srcData.Count;
@@ -147,8 +147,8 @@ namespace LogUILibrary.ViewModels
 			TimeStatistics = _TimeStatisticsTemp;
 			RaisePropertyChanged(() => TimeStatistics);
 
-			double duration1 = (DateTime.Now - t0).TotalSeconds;
-			TraceEx.WriteLine("Statistics built in {0:00.00} s   ({1:00.00} rows/s)", duration1, srcData.Count / duration1);
+			double duration = (DateTime.Now - t0).TotalSeconds;
+			TraceEx.WriteLine("Statistics built in {0:00.00} s   ({1:00.00} rows/s)", duration, srcData.Count / duration);
 		}
 
 		public void EndBuildStatistics()
@@ -156,7 +156,7 @@ namespace LogUILibrary.ViewModels
 			// calcul les vraies stats
 			_FieldStatistics.Clear();
 
-			foreach (var stat in _FieldValuesStatsEx.Values.OrderByDescending(x => x.Count).ThenBy(x => x.Field))
+			foreach (var stat in _RawFieldStats.Values.OrderByDescending(x => x.Count).ThenBy(x => x.Field))
 				AddFieldStatistic(stat.Field);
 
 			if (LogViewerViewModel.FieldOrder == null)
@@ -204,11 +204,11 @@ namespace LogUILibrary.ViewModels
 		void AddStats(string fieldName, string fieldValue)
 		{
 			int stat;
-			_FieldStat fieldStat;
-			if (!_FieldValuesStatsEx.TryGetValue(fieldName, out fieldStat))
+			RawFieldStat fieldStat;
+			if (!_RawFieldStats.TryGetValue(fieldName, out fieldStat))
 			{
-				fieldStat = new _FieldStat() { Field = fieldName };
-				_FieldValuesStatsEx.Add(fieldName, fieldStat);
+				fieldStat = new RawFieldStat() { Field = fieldName };
+				_RawFieldStats.Add(fieldName, fieldStat);
 			}
 
 			if (fieldValue == null)
@@ -236,9 +236,7 @@ namespace LogUILibrary.ViewModels
 
 		private void AddTimeStatistic(DateTime eventTime)
 		{
-			int index = 0;
-
-			index = (int)((eventTime - _TimeStatisticsTemp[0].Time).Ticks / _TimeUnit.Ticks);
+			int index = (int)((eventTime - _TimeStatisticsTemp[0].Time).Ticks / _TimeUnit.Ticks);
 
 			if (index < _TimeStatisticsTemp.Length)
 				_TimeStatisticsTemp[index].Stat++;
@@ -353,8 +351,8 @@ namespace LogUILibrary.ViewModels
 
 			FieldStat fieldStatistic = new FieldStat(fieldStatVisibility, fieldDataVisibility, fieldChartVisibility) { Field = fieldName, FieldOrder = order };
 
-			_FieldStat stat;
-			if (_FieldValuesStatsEx.TryGetValue(fieldName, out stat))
+			RawFieldStat stat;
+			if (_RawFieldStats.TryGetValue(fieldName, out stat))
 			{
 				if (fieldStatVisibility.IsAuto)
 				{

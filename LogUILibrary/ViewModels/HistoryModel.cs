@@ -330,7 +330,6 @@ namespace LogUILibrary.ViewModels
 
 		System.DateTime _ActualTo;
 		System.DateTime _ActualFrom;
-		string _TimeSelectionCaption;
 
 		LogUILibrary.Models.DefaultTimeSelection _DefaultTimeSelection;
 
@@ -461,7 +460,7 @@ namespace LogUILibrary.ViewModels
 			// MinValue and MaxValue mark open ends. A FromTo range whose From equals MinValue
 			// therefore reads as "To ...".
 			if( ActualFrom == System.DateTime.MinValue && ActualTo == System.DateTime.MaxValue ) {
-				TimeFrameDescription = string.Format( STR_NoTimeFilter );
+				TimeFrameDescription = STR_NoTimeFilter;
 			} else if( ActualFrom != System.DateTime.MinValue && ActualTo == System.DateTime.MaxValue  ) {
 				TimeFrameDescription = string.Format( "From {0}", ActualFrom );
 			} else if( ActualFrom == System.DateTime.MinValue && ActualTo != System.DateTime.MaxValue  ) {

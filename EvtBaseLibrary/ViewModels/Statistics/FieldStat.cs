@@ -152,14 +152,11 @@ namespace EvtBaseLibrary.ViewModels.Statistics
             }
         }
 
-        bool _IsChartHidden = true;
-
         public bool IsChartHidden
         {
             get
             {
-                // The backing field declared above is never read; the state lives in the saved
-                // chart section.
+                // The state lives in the saved chart section.
                 return _ChartSection.IsCollapsed;
             }
             set

@@ -57,7 +57,7 @@ namespace EvtBaseLibrary.ViewModels.Statistics
         /// <summary>
         /// Display value is a trunked value, used in labels, items, etc...
         /// </summary>
-        public string DisplayValue
+        public new string DisplayValue
         {
             get
             {

@@ -9,9 +9,9 @@ namespace EvtBaseLibrary.ViewModels.Statistics
     /// ApplicationLog: 42,10%
     /// SecurityLog: 24,6%
     /// </summary>
-    public class _FieldStat
+    public class RawFieldStat
     {
-        public _FieldStat()
+        public RawFieldStat()
         {
             ValueStats = new Dictionary<string, int>();
         }
